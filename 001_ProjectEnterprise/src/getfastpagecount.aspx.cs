@@ -1,0 +1,23 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace ProjectEnterprise
+{
+    public class _getfastpagecount : System.Web.UI.Page
+    {
+        /// <summary>
+        /// Resolves the relative config name against the application's physical root; each call
+        /// rereads and reparses the file.
+        /// </summary>
+        public PrizmSample loadConfig(HttpRequest req)
+        {
+            return PrizmSample.loadConfig("prizmconfig.xml", req);
+        }
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+    }
+}
