@@ -18,7 +18,8 @@ namespace ProjectEnterprise
 
         protected void Page_Load(object sender, EventArgs e)
         {
-
+            PrizmSample config = loadConfig(Request);
+            Response.Write(config.getServiceResponse("/License/ClientViewer" + Request.Url.Query, Response));
         }
     }
 }

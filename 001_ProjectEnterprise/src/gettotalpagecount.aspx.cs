@@ -18,6 +18,9 @@ namespace ProjectEnterprise
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            PrizmSample config = loadConfig(Request);
+            string source = config.getDocumentFileName(Request, Response);
+            Response.Write(config.getServiceResponse("/convert2swf?totalpages&source=" + HttpUtility.UrlEncode(source), Response));
         }
     }
 }

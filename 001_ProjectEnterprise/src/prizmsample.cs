@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.IO;
+using System.Net;
 
 using System.Security.Cryptography;
     
@@ -112,6 +113,42 @@ namespace ProjectEnterprise
                 pConf.webServiceScheme = "http";
 
             return pConf;
+        }
+
+        // getDocumentFileName: the file that the request's "document" parameter names in the
+        // document folder; a missing name or file answers 404 and ends the response.
+        public string getDocumentFileName(HttpRequest req, HttpResponse resp)
+        {
+            string name = req.QueryString["document"];
+            if (name != null && File.Exists(documentPath + Path.GetFileName(name)))
+                return documentPath + Path.GetFileName(name);
+            resp.StatusCode = 404;
+            resp.Write("Document not found");
+            resp.End();
+            return null;
+        }
+
+        // getServiceResponse: sends a request to the imaging service, gives its status to resp as
+        // plain text and returns its text.
+        public string getServiceResponse(string query, HttpResponse resp)
+        {
+            HttpWebResponse answer;
+            try
+            {
+                answer = (HttpWebResponse)WebRequest.Create(getUrlStart() + query).GetResponse();
+            }
+            catch (WebException ex)
+            {
+                answer = ex.Response as HttpWebResponse;
+                if (answer == null)
+                    throw;
+            }
+            resp.StatusCode = (int)answer.StatusCode;
+            resp.ContentType = "text/plain";
+            using (StreamReader reader = new StreamReader(answer.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         // getFileHash
