@@ -126,9 +126,10 @@ namespace ImagingService
             {
                 // The target is a template: page N goes to its name with "_N" before the extension.
                 string extension = Path.GetExtension(target);
+                byte[] blankPage = document.BlankPage(target);
                 for (int page = 1; page <= document.PageCount; page++)
                 {
-                    Save(target.Substring(0, target.Length - extension.Length) + "_" + page + extension, document.BlankPage(target));
+                    Save(target.Substring(0, target.Length - extension.Length) + "_" + page + extension, blankPage);
                 }
                 return document.PageCount.ToString();
             }
