@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Text;
 using PccViewerServices;
 using Xunit;
 
@@ -85,6 +86,20 @@ namespace Tests
         }
 
         [Fact]
+        public void PrepareForViewingStartsAFailedConversionAgain()
+        {
+            Document document = new Document(serviceLocator, "a.pdf");
+            serviceLocator.ApplicationConfig.ImagingService = Unreachable;
+
+            document.PrepareForViewing(Document.ViewerType.Flash);
+            Host.WaitUntil(() => !File.Exists(serviceLocator.ResultCache.GetIntermediatePageGenerationMarkerFileName(document, "swf")));
+
+            serviceLocator.ApplicationConfig.ImagingService = "http://localhost:18680";
+            document.PrepareForViewing(Document.ViewerType.Flash);
+            Host.WaitUntil(() => File.Exists(serviceLocator.ResultCache.GetIntermediatePageFileName(new Page(serviceLocator, "a.pdf", 2), "swf")));
+        }
+
+        [Fact]
         public void GetAttributesPageCountGivesTheEstimateUpTo50AndTheExactCountAboveEachCached()
         {
             Document document = new Document(serviceLocator, "a.pdf");
@@ -117,6 +132,10 @@ namespace Tests
             Document document = new Document(serviceLocator, "uploaded.pdf");
             byte[] source = File.ReadAllBytes(Path.Combine(folder, "Documents", "a.pdf"));
 
+            MemoryStream brokenUpload = new MemoryStream(source);
+            brokenUpload.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => document.CreateSourceDocument(brokenUpload));
+
             document.CreateSourceDocument(new MemoryStream(source));
             document.CreateSourceDocument(new MemoryStream(new byte[] { 1 }));
 
@@ -135,6 +154,22 @@ namespace Tests
             serviceLocator.ApplicationConfig.ImagingService = Unreachable;
             Assert.Equal(json, new Document(serviceLocator, "a.pdf").GetAttributes_DocumentContentType());
             Assert.True(new Document(serviceLocator, "a.pdf").CheckDocumentforVectorContent());
+        }
+
+        [Fact]
+        public void GetAttributesDocumentContentTypeCachesNoReplyThatIsNotJson()
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:18681/");
+            listener.Start();
+            listener.BeginGetContext(result => listener.EndGetContext(result).Response.Close(Encoding.UTF8.GetBytes("busy"), true), null);
+            serviceLocator.ApplicationConfig.ImagingService = "http://localhost:18681";
+
+            Assert.Throws<ArgumentException>(() => new Document(serviceLocator, "a.pdf").GetAttributes_DocumentContentType());
+            listener.Close();
+
+            serviceLocator.ApplicationConfig.ImagingService = "http://localhost:18680";
+            Assert.Contains("\"DocumentContentType\":\"svg\"", new Document(serviceLocator, "a.pdf").GetAttributes_DocumentContentType());
         }
 
         [Fact]

@@ -155,9 +155,11 @@ namespace ProjectEnterprise
         public static string getFileHash(string filename)
         {
             HashAlgorithm sha1 = new SHA1Managed();
-            Stream file = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            byte[] hash = sha1.ComputeHash(file);  // now we have our hash value
-            file.Close();
+            byte[] hash;
+            using (Stream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            {
+                hash = sha1.ComputeHash(file);  // now we have our hash value
+            }
             // Result is uppercase hex pairs joined by dashes, e.g. "0A-1B-...", 59 characters for
             // SHA-1.
             return BitConverter.ToString(hash);

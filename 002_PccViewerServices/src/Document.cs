@@ -126,8 +126,7 @@ namespace PccViewerServices
                 }
 
                 // The marker is written before the conversion starts. Any later call, in this or
-                // another instance, sees it and returns, even if the conversion below fails
-                // without a trace.
+                // another instance, sees it and returns, until a failed conversion below deletes it.
                 using (new FileStream(markerFileName, FileMode.OpenOrCreate, FileAccess.Write))
                 {
                 }
@@ -148,8 +147,8 @@ namespace PccViewerServices
                 }
             }
 
-            // Runs on the thread pool. All exceptions are swallowed, so a failure shows only as
-            // pages that never appear.
+            // Runs on the thread pool. On failure the marker is deleted, so that a later call
+            // starts the conversion again.
             Action makeIntermediatesAction = () =>
             {
                 string intermediatePageFileNameTemplate
@@ -172,6 +171,7 @@ namespace PccViewerServices
                 }
                 catch
                 {
+                    File.Delete(markerFileName);
                 }
             };
 
@@ -384,7 +384,8 @@ namespace PccViewerServices
         /// <summary>
         /// Stores an uploaded source once. The data file is written completely before the marker,
         /// so the polling in MakeSourceDocumentAvailable never sees the marker for a partial file.
-        /// CreateNew throws IOException if the temp file already exists without a marker.
+        /// A failed copy deletes the partial file, so that the upload can be tried again. CreateNew
+        /// throws IOException while another upload of the same file is being written.
         /// </summary>
         public void CreateSourceDocument(Stream stream)
         {
@@ -401,7 +402,16 @@ namespace PccViewerServices
             using (Stream fileStream
                 = new FileStream(tempSourceFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None))
             {
-                stream.CopyTo(fileStream);
+                try
+                {
+                    stream.CopyTo(fileStream);
+                }
+                catch
+                {
+                    fileStream.Dispose();
+                    File.Delete(tempSourceFileName);
+                    throw;
+                }
             }
 
             using (new FileStream(markerFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None))
@@ -465,6 +475,10 @@ namespace PccViewerServices
 
             requestContentType = serviceLocator.PccProxyServer.IssueRequest(requestParameters);
 
+            // Parsing comes before caching, so a response that is not a JSON object throws and is
+            // never written to the cache file.
+            DocumentInformation = GetJsonDocumentAttributes(requestContentType);
+
             try
             {
                 using (TextWriter writer = new StreamWriter(cachedDocumentContentTypeFileName))
@@ -476,8 +490,6 @@ namespace PccViewerServices
             catch
             {
             }
-
-            DocumentInformation = GetJsonDocumentAttributes(requestContentType);
 
             return requestContentType;
         }
