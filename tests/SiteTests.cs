@@ -14,7 +14,7 @@ namespace Tests
     public class SiteFixture : IDisposable
     {
         public const string Address = "http://127.0.0.1:8080/";
-        public readonly string SiteRoot = Path.Combine(Host.RepositoryRoot, "001_ProjectEnterprise", "src");
+        public readonly string SiteRoot = Path.Combine(Host.RepositoryRoot, "ProjectEnterprise", "src");
         public readonly string DocumentFileName;
         private readonly Process[] processes;
 

@@ -2,7 +2,7 @@
 # Starts the imaging service stand-in, the site in fastcgi-mono-server4 and nginx in front of it;
 # the site answers at http://127.0.0.1:8080/ and Ctrl+C stops all three. Build first: dotnet build.
 cd "$(dirname "$0")/.."
-site="$PWD/001_ProjectEnterprise"
+site="$PWD/ProjectEnterprise"
 mkdir -p "$site/src/Documents" "$site/src/Temp" "$site/src/Markups"
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 
