@@ -37,8 +37,7 @@ namespace PccViewerServices
             // <base>/sub.
             DocumentID = Path.GetFileName(documentID);
 
-            string folderName;
-            folderName = Path.GetDirectoryName(documentID);
+            string folderName = Path.GetDirectoryName(documentID);
             if (!string.IsNullOrEmpty(folderName))
             {
                 DocumentFolder = ResolveDocumentFolder(folderName);
@@ -135,12 +134,12 @@ namespace PccViewerServices
                 // later png request then finds it and does not start a conversion of its own.
                 if (!string.IsNullOrEmpty(ImagingServiceParameters) && extension.Equals("svg"))
                 {
-                    string markerFileName_FlashIntermediate
+                    string markerFileName_PngIntermediate
                         = serviceLocator.ResultCache.GetIntermediatePageGenerationMarkerFileName(this, "png");
 
-                    if (!File.Exists(markerFileName_FlashIntermediate))
+                    if (!File.Exists(markerFileName_PngIntermediate))
                     {
-                        using (new FileStream(markerFileName_FlashIntermediate, FileMode.OpenOrCreate, FileAccess.Write))
+                        using (new FileStream(markerFileName_PngIntermediate, FileMode.OpenOrCreate, FileAccess.Write))
                         {
                         }
                     }
@@ -242,19 +241,12 @@ namespace PccViewerServices
             // try for 30 seconds, this configuration should be based on the file size uploaded.
             int timeOutCount = 300;
 
-            bool waiting = false;
-
             // 300 polls at 100 ms each is about 30 seconds before TimeoutException.
             for (int attempt = 0; attempt < timeOutCount; ++attempt)
             {
                 if (File.Exists(markerFileName))
                 {
                     return fileName;
-                }
-
-                if (!waiting)
-                {
-                    waiting = true;
                 }
 
                 Thread.Sleep(100);
@@ -588,26 +580,26 @@ namespace PccViewerServices
         {
             var returnValue = new DocumentAttributes();
             var ser = new JavaScriptSerializer();
-            var st = ser.DeserializeObject(jsonAttributes) as System.Collections.ICollection;
+            var attributes = ser.DeserializeObject(jsonAttributes) as System.Collections.ICollection;
 
-            foreach (var keyValue in st)
+            foreach (KeyValuePair<string, object> keyValue in attributes)
             {
-                switch (((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Key.ToLower())
+                switch (keyValue.Key.ToLower())
                 {
                     case "attributeversion":
-                        returnValue.AttributeVersion = (int)((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Value;
+                        returnValue.AttributeVersion = (int)keyValue.Value;
                         break;
                     case "pagecount":
-                        returnValue.PageCount = (int)((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Value;
+                        returnValue.PageCount = (int)keyValue.Value;
                         break;
                     case "pagecountconfidence":
-                        returnValue.PageCountConfidence = (int)((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Value;
+                        returnValue.PageCountConfidence = (int)keyValue.Value;
                         break;
                     case "documentcontenttype":
-                        returnValue.DocumentContentType = ((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Value.ToString();
+                        returnValue.DocumentContentType = keyValue.Value.ToString();
                         break;
                     case "documentformat":
-                        returnValue.DocumentFormat = ((System.Collections.Generic.KeyValuePair<string, object>)(keyValue)).Value.ToString();
+                        returnValue.DocumentFormat = keyValue.Value.ToString();
                         break;
                 }
             }
