@@ -110,7 +110,6 @@ namespace PccViewerServices
             string requestUriString = String.Empty;
             string filePath;
             string alternateFilePath = String.Empty;
-            string resultFileID;
 
             // If we don't have the intermediate page (output of the convertor),
             // then we have to make it available. In some cases it is going to
@@ -129,14 +128,14 @@ namespace PccViewerServices
             // worth waiting for.
             for (int pagesIterator = 0; pagesIterator <= 5; pagesIterator++)
             {
-                int pagesIteratorMinus1 = this.ZeroBasedPageNumber - pagesIterator;
-                if (pagesIteratorMinus1 < 0)
+                int earlierZeroBasedPageNumber = this.ZeroBasedPageNumber - pagesIterator;
+                if (earlierZeroBasedPageNumber < 0)
                 {
                     intermediatePageIsComing = true;
                     break;
                 }
 
-                Page newPage = new Page(serviceLocator, Document.DocumentID, pagesIteratorMinus1, Document.UniqueIdentifierTag);
+                Page newPage = new Page(serviceLocator, Document.DocumentID, earlierZeroBasedPageNumber, Document.UniqueIdentifierTag);
                 string iPageFilePath = serviceLocator.ResultCache.GetIntermediatePageFileName(newPage, extension);
 
                 if (File.Exists(iPageFilePath))
@@ -192,10 +191,9 @@ namespace PccViewerServices
             // Either this is the first time for this document/page, or the cache has expired.
             // We have to make it.
             string sourceDocumentUriString = Document.MakeSourceDocumentAvailable();
-            resultFileID = alternateFilePath;
 
             requestUriString = "/convert2swf?source=" + HttpUtility.UrlEncode(sourceDocumentUriString) +
-                "&target=" + HttpUtility.UrlEncode(resultFileID) +
+                "&target=" + HttpUtility.UrlEncode(alternateFilePath) +
                 "&pages=" + (ZeroBasedPageNumber + 1).ToString();
 
             if (extension.Equals("svg"))
@@ -213,9 +211,9 @@ namespace PccViewerServices
             {
             }
 
-            if (serviceLocator.ResultCache.FileIsAvailable(resultFileID))
+            if (serviceLocator.ResultCache.FileIsAvailable(alternateFilePath))
             {
-                return resultFileID;
+                return alternateFilePath;
             }
             else
             {
@@ -227,7 +225,7 @@ namespace PccViewerServices
                 }
             }
 
-            throw new ArgumentException("File cannot be created: " + resultFileID.ToString());
+            throw new ArgumentException("File cannot be created: " + alternateFilePath);
         }
 
         public Stream GetPage(string requestedFileType)
