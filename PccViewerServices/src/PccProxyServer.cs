@@ -15,8 +15,8 @@ namespace PccViewerServices
         /// </summary>
         public string IssueRequest(string uriString)
         {
-            HttpWebRequest wr = null;
-            HttpWebResponse ws = null;
+            HttpWebRequest webRequest = null;
+            HttpWebResponse webResponse = null;
 
             string htmlResponseReturnedFromTheImagingService = null;
 
@@ -24,17 +24,17 @@ namespace PccViewerServices
             // since every path here begins with one.
             string completeUriString = serviceLocator.ApplicationConfig.ImagingService + uriString;
 
-            wr = (HttpWebRequest)WebRequest.Create(completeUriString);
-            ws = (HttpWebResponse)wr.GetResponse();
+            webRequest = (HttpWebRequest)WebRequest.Create(completeUriString);
+            webResponse = (HttpWebResponse)webRequest.GetResponse();
 
-            using (StreamReader streamReader = new StreamReader(ws.GetResponseStream(), System.Text.Encoding.UTF8))
+            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), System.Text.Encoding.UTF8))
             {
                 htmlResponseReturnedFromTheImagingService = streamReader.ReadToEnd();
             }
 
             // The response is closed only on success; if reading throws, it is left to be
             // collected.
-            ws.Close();
+            webResponse.Close();
 
             return htmlResponseReturnedFromTheImagingService;
         }
