@@ -24,13 +24,13 @@ namespace ProjectEnterprise
         {
             // Only letters are allowed between the percent signs, so names with digits or
             // underscores are left untouched.
-            Regex e = new Regex(@"\%([A-Za-z]*)\%");
-            string x = str;
+            Regex envPattern = new Regex(@"\%([A-Za-z]*)\%");
+            string result = str;
             // Running length difference between the rewritten string and the original, since match
             // indexes refer to the original.
             int offset = 0;
 
-            foreach (Match m in e.Matches(str))
+            foreach (Match m in envPattern.Matches(str))
             {
                 string envvar = m.Groups[1].Value;
                 string envval = System.Environment.GetEnvironmentVariable(envvar);
@@ -38,13 +38,13 @@ namespace ProjectEnterprise
                 if (envval != null)
                 {
                     envval = envval.Replace("\\", "/");
-                    x = x.Substring(0, m.Index + offset) + envval + x.Substring(m.Index + offset + m.Length);
+                    result = result.Substring(0, m.Index + offset) + envval + result.Substring(m.Index + offset + m.Length);
                     // Example: "%A%/x" with A="C:\d" becomes "C:/d/x"; offset grows by 4-3=1.
                     offset += envval.Length - m.Length;
                 }
             }
 
-            return x;
+            return result;
         }
 
         // urlStart
